@@ -29,9 +29,9 @@ namespace tetris.v4
 
         public bool screenIsCanghed(int[,] prevScreen, Memory where)
         {
-            for (int y = 0; y < 18; y++)
+            for (int y = 0; y < Memory.SCREEN_LINES; y++)
             {
-                for (int x = 0; x < 9; x++)
+                for (int x = 0; x < Memory.SCREEN_COLUMNS; x++)
                 {
                     if (prevScreen[x, y] != where.screen[x, y])
                         return true;
@@ -43,9 +43,9 @@ namespace tetris.v4
 
         public bool nextIsCanghed(bool[,] prevNext, Memory where)
         {
-            for (int y = 0; y < 4; y++)
+            for (int y = 0; y < Memory.PEACE_SIZE_Y; y++)
             {
-                for (int x = 0; x < 4; x++)
+                for (int x = 0; x < Memory.PEACE_SIZE_X; x++)
                 {
                     if (prevNext[x, y] != where.next[x, y])
                         return true;

@@ -92,9 +92,9 @@ namespace tetris.v4
             Pen currPen = new Pen(Color.Black);
             currPen.Width = 2;
 
-            for (int y = 0; y < 4; y++)
+            for (int y = 0; y < Memory.PEACE_SIZE_Y; y++)
             {
-                for (int x = 0; x < 4; x++)
+                for (int x = 0; x < Memory.PEACE_SIZE_X; x++)
                 {
                     if (tetrisGameMap.next[x, y])
                     {
@@ -119,7 +119,7 @@ namespace tetris.v4
 
             string currLine = string.Format("Lines: {0}", tetrisGameMap.currLines);
             string currScore = string.Format("Score: {0}", tetrisGameMap.currScore);
-            string currLevel = string.Format("Level: {0}", 10 - tetrisGameMap.currLevel);
+            string currLevel = string.Format("Level: {0}", Memory.LEVEL_OFFSET - tetrisGameMap.currLevel);
 
             Font currFont = new Font("Courier new", 15);
             g.DrawString(currLine, currFont, brushText, 15, 20);
@@ -140,9 +140,9 @@ namespace tetris.v4
             Pen currPenGrid = new Pen(Color.Black);
             currPenGrid.Width = 2;
 
-            for (int y = 0; y < 18; y++)
+            for (int y = 0; y < Memory.SCREEN_LINES; y++)
             {
-                for (int x = 0; x < 9; x++)
+                for (int x = 0; x < Memory.SCREEN_COLUMNS; x++)
                 {
                     int currPiece = tetrisGameMap.screen[x, y];
                     if (currPiece != 0)
@@ -161,9 +161,9 @@ namespace tetris.v4
             //Draw moving piece
             Brush currBrushMovingPiece = new SolidBrush(tetrisGameMap.pieceType2Color(tetrisGameMap.currPieceType));
 
-            for (int y = 0; y < 4; y++)
+            for (int y = 0; y < Memory.PEACE_SIZE_Y; y++)
             {
-                for (int x = 0; x < 4; x++)
+                for (int x = 0; x < Memory.PEACE_SIZE_X; x++)
                 {
                     if (tetrisGameMap.currPiece[x, y])
                     {
@@ -229,10 +229,10 @@ namespace tetris.v4
             while (!done)
             {
                 int newHeightGame = panelGameArea.Height - addedMargin;
-                int newWidthGame = newHeightGame / 18 * 9;
+                int newWidthGame = newHeightGame / Memory.SCREEN_LINES * Memory.SCREEN_COLUMNS;
 
                 int newWidthGame2 = panelGameArea.Width - addedMargin;
-                int newHeightGame2 = newWidthGame2 / 9 * 18;
+                int newHeightGame2 = newWidthGame2 / Memory.SCREEN_COLUMNS * Memory.SCREEN_LINES;
 
                 int toAssignW = 0;
                 int toAssignH = 0;
@@ -264,7 +264,7 @@ namespace tetris.v4
 
             piecesPanel.Top = panelGameArea.Top + (panelGameArea.Height - piecesPanel.Height) / 2;
 
-            currPieceSize = piecesPanel.Height / 18;
+            currPieceSize = piecesPanel.Height / Memory.SCREEN_LINES;
 
             //Force coplete refresh
             piecesPanel.Invalidate();
@@ -301,7 +301,7 @@ namespace tetris.v4
         private void cmdStart_Click(object sender, EventArgs e)
         {
             //Reset anche delle variabili di gestione
-            tetrisGameMap.currLevel = 9;
+            tetrisGameMap.currLevel = Memory.LEVEL_FIRST;
             tetrisGameMap.currLines = 0;
             tetrisGameMap.currScore = 0;
 
@@ -475,7 +475,7 @@ namespace tetris.v4
                         }
                         break;
                     case "up":
-                        if (tetrisGameMap.currLevel > 0)
+                        if (tetrisGameMap.currLevel > Memory.LEVEL_LAXT)
                             tetrisGameMap.currLevel--;
                         score.Invalidate();
                         break;
@@ -498,7 +498,7 @@ namespace tetris.v4
             {
                 //Check if time arrive
                 TimeSpan currSpan = DateTime.Now - lastMove;
-                if (isRelasedPiece || currSpan.TotalMilliseconds >= tetrisGameMap.currLevel * 100)
+                if (isRelasedPiece || currSpan.TotalMilliseconds >= tetrisGameMap.currLevel * Memory.LEVEL_MILLISECOND_MULTIPLY)
                 {
                     if (controller.testCanMove(Controller.Directions.Down, tetrisGameMap))
                     {
@@ -520,7 +520,7 @@ namespace tetris.v4
                 TimeSpan currSpan2 = DateTime.Now - lastMove;
 
                 //Check lines deleting
-                if (isArrived && currSpan2.TotalMilliseconds >= tetrisGameMap.currLevel * 100)
+                if (isArrived && currSpan2.TotalMilliseconds >= tetrisGameMap.currLevel * Memory.LEVEL_MILLISECOND_MULTIPLY)
                 {
                     controller.pieceEnd(tetrisGameMap);
 
@@ -545,25 +545,25 @@ namespace tetris.v4
                             switch (currFlashStatus)
                             {
                                 case 0:
-                                    controller.flashLine(tetrisGameMap, lineToFlash, 8);
+                                    controller.flashLine(tetrisGameMap, lineToFlash, (int)Memory.pieceType.LINEA_LAMPEGGIANTE_COL1);
                                     piecesPanel.Invalidate();
                                     currFlashStatus++;
                                     lastFlash = DateTime.Now;
                                     break;
                                 case 1:
-                                    controller.flashLine(tetrisGameMap, lineToFlash, 9);
+                                    controller.flashLine(tetrisGameMap, lineToFlash, (int)Memory.pieceType.LINEA_LAMPEGGIANTE_COL2);
                                     piecesPanel.Invalidate();
                                     currFlashStatus++;
                                     lastFlash = DateTime.Now;
                                     break;
                                 case 2:
-                                    controller.flashLine(tetrisGameMap, lineToFlash, 8);
+                                    controller.flashLine(tetrisGameMap, lineToFlash, (int)Memory.pieceType.LINEA_LAMPEGGIANTE_COL1);
                                     piecesPanel.Invalidate();
                                     currFlashStatus++;
                                     lastFlash = DateTime.Now;
                                     break;
                                 case 3:
-                                    controller.flashLine(tetrisGameMap, lineToFlash, 9);
+                                    controller.flashLine(tetrisGameMap, lineToFlash, (int)Memory.pieceType.LINEA_LAMPEGGIANTE_COL2);
                                     piecesPanel.Invalidate();
                                     currFlashStatus++;
                                     lastFlash = DateTime.Now;
@@ -580,7 +580,7 @@ namespace tetris.v4
                     }
                     else
                     {
-                        for (int y = 17; y >= 0; y--)
+                        for (int y = Memory.SCREEN_LINES - 1; y >= 0; y--)
                         {
                             if (controller.checkLine(tetrisGameMap, y))
                             {
@@ -598,12 +598,12 @@ namespace tetris.v4
                                     tetrisGameMap.currLines == 67 || tetrisGameMap.currLines == 78 ||
                                     tetrisGameMap.currLines == 92) 
                                 {
-                                    if (tetrisGameMap.currLevel > 0)
+                                    if (tetrisGameMap.currLevel > Memory.LEVEL_LAXT)
                                         tetrisGameMap.currLevel--;
                                 }
 
                                 totalLineDone++;
-                                tetrisGameMap.currScore += 100 * totalLineDone;
+                                tetrisGameMap.currScore += Memory.SCORE_PER_LINE * totalLineDone;
                                 score.Invalidate();
 
                                 //Force coplete refresh
