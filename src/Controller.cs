@@ -276,11 +276,11 @@ namespace tetris.v4
             //Se è 0 nessuna linea da spostare
             if (y > 0)
             {
-                for (int x = y - 1; x >= 0; x--)
+                for (int y2 = y - 1; y2 >= 0; y2--)
                 {
-                    for (int x2 = 0; x2 < Memory.SCREEN_COLUMNS; x2++)
+                    for (int x = 0; x < Memory.SCREEN_COLUMNS; x++)
                     {
-                        where.screen[x2, x + 1] = where.screen[x2, x];
+                        where.screen[x, y2 + 1] = where.screen[x, y2];
                     }
                 }
             }
@@ -356,11 +356,11 @@ namespace tetris.v4
         /// <param name="where">Lo stato di gioco</param>
         public void resetMemoryArrays(Memory where)
         {
-            for (int x = 0; x < Memory.SCREEN_LINES; x++)
+            for (int y = 0; y < Memory.SCREEN_LINES; y++)
             {
-                for (int y = 0; y < Memory.SCREEN_COLUMNS; y++)
+                for (int x = 0; x < Memory.SCREEN_COLUMNS; x++)
                 {
-                    where.screen[y, x] = 0;
+                    where.screen[x, y] = 0;
                 }
             }
 

@@ -359,33 +359,33 @@ namespace tetris.v4
 
             if (isDemoMode)
             {
-                Recorder prevScreen = recordGame.Where(T => T.currTick == currTick).FirstOrDefault();
+                Recorder currScreen = recordGame.Where(T => T.currTick == currTick).FirstOrDefault();
 
-                if (prevScreen == null)
+                if (currScreen == null)
                 {
                     isDemoMode = false;
                     return;
                 }
 
-                if (prevScreen.screen != null)
-                    tetrisGameMap.screen = (int[,])prevScreen.screen.Clone();
+                if (currScreen.screen != null)
+                    tetrisGameMap.screen = (int[,])currScreen.screen.Clone();
 
-                tetrisGameMap.currPiece = (bool[,])prevScreen.currPiece.Clone();
+                tetrisGameMap.currPiece = (bool[,])currScreen.currPiece.Clone();
 
-                tetrisGameMap.currPieceType = prevScreen.currPieceType;
+                tetrisGameMap.currPieceType = currScreen.currPieceType;
 
-                tetrisGameMap.next = (bool[,])prevScreen.next.Clone();
+                tetrisGameMap.next = (bool[,])currScreen.next.Clone();
 
-                tetrisGameMap.nextType = prevScreen.nextType;
+                tetrisGameMap.nextType = currScreen.nextType;
 
-                tetrisGameMap.currX = prevScreen.currX;
-                tetrisGameMap.currY = prevScreen.currY;
+                tetrisGameMap.currX = currScreen.currX;
+                tetrisGameMap.currY = currScreen.currY;
 
-                tetrisGameMap.currLevel = prevScreen.currLevel;
-                tetrisGameMap.currLines = prevScreen.currLines;
-                tetrisGameMap.currScore = prevScreen.currScore;
+                tetrisGameMap.currLevel = currScreen.currLevel;
+                tetrisGameMap.currLines = currScreen.currLines;
+                tetrisGameMap.currScore = currScreen.currScore;
 
-                if (prevScreen.currOp == Recorder.Operation.canghedNext || currTick == 1)
+                if (currScreen.currOp == Recorder.Operation.canghedNext || currTick == 1)
                 {
                     score.Invalidate();
                     nextPiece.Invalidate();
