@@ -321,10 +321,10 @@ namespace tetris.v4
             tetrisGameMap.nextType = tetrisGameMap.getRandomPiece();
 
             //Required for drawing
-            tetrisGameMap.currPiece = (bool[,])tetrisGameMap.getPiece(tetrisGameMap.currPieceType, 
-                tetrisGameMap.currPieceRotation).Clone();
+            tetrisGameMap.currPiece = tetrisGameMap.getPiece(tetrisGameMap.currPieceType, 
+                tetrisGameMap.currPieceRotation);
 
-            tetrisGameMap.next = (bool[,])tetrisGameMap.getPiece(tetrisGameMap.nextType, Memory.pieceRotation.NO).Clone();
+            tetrisGameMap.next = tetrisGameMap.getPiece(tetrisGameMap.nextType, Memory.pieceRotation.NO);
 
             //Force coplete refresh
             piecesPanel.Invalidate();
@@ -633,7 +633,7 @@ namespace tetris.v4
                     tetrisGameMap.currPieceRotation = Memory.pieceRotation.NO;
 
                     tetrisGameMap.nextType = tetrisGameMap.getRandomPiece();
-                    tetrisGameMap.next = (bool[,])tetrisGameMap.getPiece(tetrisGameMap.nextType, Memory.pieceRotation.NO).Clone();
+                    tetrisGameMap.next = tetrisGameMap.getPiece(tetrisGameMap.nextType, Memory.pieceRotation.NO);
                     nextPiece.Invalidate();
 
                     //Force coplete refresh
